@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
+using System.Text;
+using System.Windows.Forms;
+
+namespace GarlaRen
+{
+    public partial class HlavniOkno : Form
+    {
+        public bool portFound = false; //Port je otevřený
+        public SerialPort sport; //Společná sériová linka všech desek
+        public List<Deska> desky = new List<Deska>(); //Desky podle konfigurace
+        private string vysledky; //Adresář pro výsledky zkoušek
+
+        public HlavniOkno()
+        {
+            InitializeComponent();
+            nactiKonfiguraci(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "konfigurace.txt"));
+        }
+
+        //Načte konfiguraci, otevře port a vytvoří desky se záložkami
+        private void nactiKonfiguraci(string soubor)
+        {
+            string port = null;
+            int rychlost = 9600;
+            List<string[]> radkyDesek = new List<string[]>();
+            foreach (string radek in File.ReadAllLines(soubor, Encoding.UTF8))
+            {
+                int i = radek.IndexOf('=');
+                if (i < 1 || radek.StartsWith("#"))
+                    continue;
+                string klic = radek.Substring(0, i).Trim();
+                string hodnota = radek.Substring(i + 1).Trim();
+                if (klic == "port")
+                    port = hodnota;
+                else if (klic == "rychlost")
+                    rychlost = int.Parse(hodnota);
+                else if (klic == "vysledky")
+                    vysledky = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, hodnota);
+                else if (klic == "deska")
+                    radkyDesek.Add(hodnota.Split('|'));
+            }
+
+            try
+            {
+                sport = new SerialPort(port, rychlost);
+                sport.NewLine = "\n";
+                sport.ReadTimeout = 500;
+                sport.WriteTimeout = 500;
+                sport.Open();
+                portFound = true;
+                loguj("Port " + port + " otevřen");
+            }
+            catch (Exception ex)
+            {
+                portFound = false;
+                loguj("Port " + port + " nelze otevřít (" + ex.Message + ")");
+            }
+
+            foreach (string[] d in radkyDesek)
+            {
+                Deska deska = vytvorDesku(d);
+                if (deska == null)
+                {
+                    loguj("Špatně definovaná deska \"" + String.Join("|", d) + "\"");
+                    continue;
+                }
+                if (deska is Melveza && ((Melveza)deska).badConfig)
+                    continue;
+                desky.Add(deska);
+                deska.createTab();
+                deska.showTab();
+            }
+        }
+
+        //typ|id|název|timeout|must|funkce
+        private Deska vytvorDesku(string[] d)
+        {
+            if (d.Length < 5)
+                return null;
+            string funkce = d.Length > 5 ? d[5] : null;
+            int timeout = int.Parse(d[3]);
+            bool must = d[4] == "1";
+            switch (d[0])
+            {
+                case "Melveza": return new Melveza(this, d[1], d[2], d[0], timeout, must, funkce);
+                case "GPIOg": return new GPIOg(this, d[1], d[2], d[0], timeout, must, funkce);
+                case "GPIOp": return new GPIOp(this, d[1], d[2], d[0], timeout, must, funkce);
+                case "GPIOm": return new GPIOm(this, d[1], d[2], d[0], timeout, must, funkce);
+                case "GPIOb": return new GPIOb(this, d[1], d[2], d[0], timeout, must, funkce);
+                case "Teplomer": return new Teplomer(this, d[1], d[2], d[0], timeout, must);
+            }
+            return null;
+        }
+
+        //Zapíše řádek s časem do logu, i z jiného vlákna
+        public void loguj(string co)
+        {
+            if (txtLog.InvokeRequired)
+            {
+                txtLog.BeginInvoke(new MethodInvoker(delegate { loguj(co); }));
+                return;
+            }
+            txtLog.AppendText(DateTime.Now.ToString("HH:mm:ss") + " " + co + Environment.NewLine);
+        }
+
+        public void addTab(TabPage page)
+        {
+            zalozky.TabPages.Add(page);
+        }
+
+        public void delTab(string name)
+        {
+            zalozky.TabPages.RemoveByKey(name);
+        }
+
+        //Chyba portu: zavře ho a desky dál nekomunikují
+        public void portError(InvalidOperationException ex)
+        {
+            loguj("Chyba portu (" + ex.Message + ")");
+            portFound = false;
+            try
+            {
+                sport.Close();
+            }
+            catch
+            {
+            }
+        }
+
+        private void zalozky_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            foreach (Deska deska in desky)
+            {
+                if (deska.myPage == zalozky.SelectedTab && portFound)
+                    deska.refreshContent();
+            }
+        }
+
+        private void HlavniOkno_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            if (sport != null && sport.IsOpen)
+                sport.Close();
+        }
+    }
+}
