@@ -1,0 +1,47 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace GarlaRen.Tests
+{
+    public class HlavniOknoTests
+    {
+        [Fact]
+        public void ZDodaneKonfiguraceMaZalozkuKazdeDeskyAOtevrenyPort()
+        {
+            using (new Zarizeni())
+            using (var okno = new HlavniOkno())
+            {
+                var zalozky = Zarizeni.Prvek<TabControl>(okno, "zalozky");
+                Assert.Equal(new[] { "Melveza", "Odpalovač", "G35K", "Relé", "Výstupy", "Teploměr" },
+                    zalozky.TabPages.Cast<TabPage>().Select(z => z.Name));
+                Assert.True(okno.portFound);
+                Assert.Contains("Port /tmp/garlaren-melveza otevřen", Zarizeni.Log(okno));
+            }
+        }
+
+        [Fact]
+        public void BezZarizeniSePortNeotevreAOknoPresToVznikne()
+        {
+            using (var okno = new HlavniOkno())
+            {
+                Assert.False(okno.portFound);
+                Assert.Contains("nelze otevřít", Zarizeni.Log(okno));
+                Assert.Equal(6, Zarizeni.Prvek<TabControl>(okno, "zalozky").TabCount);
+            }
+        }
+
+        [Fact]
+        public void VolaniNaZavrenemPortuJdeDoPortErrorADoLogu()
+        {
+            using (new Zarizeni())
+            using (var okno = new HlavniOkno())
+            {
+                okno.sport.Close();
+                Zarizeni.Klikni(Zarizeni.Prvek<Button>(okno, "btnReadTep_T1"));
+                Assert.False(okno.portFound);
+                Assert.Contains("Chyba portu", Zarizeni.Log(okno));
+            }
+        }
+    }
+}
