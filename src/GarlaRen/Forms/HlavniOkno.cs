@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace GarlaRen
@@ -13,6 +15,8 @@ namespace GarlaRen
         public SerialPort sport; //Společná sériová linka všech desek
         public List<Deska> desky = new List<Deska>(); //Desky podle konfigurace
         private string vysledky; //Adresář pro výsledky zkoušek
+        private Thread zkouska; //Vlákno běžící zkoušky
+        private volatile bool zastavit; //Stop stisknutý během zkoušky
 
         public HlavniOkno()
         {
@@ -128,6 +132,129 @@ namespace GarlaRen
             catch
             {
             }
+        }
+
+        private void btnStart_Click(object sender, EventArgs e)
+        {
+            btnStart.Enabled = false;
+            zastavit = false;
+            string nazev = txtNazev.Text;
+            zkouska = new Thread(delegate ()
+            {
+                if (!provedZkousku(nazev))
+                {
+                    foreach (Deska deska in desky)
+                        deska.prrZK();
+                    loguj("Zkouška zastavena");
+                }
+                BeginInvoke(new MethodInvoker(delegate { btnStart.Enabled = true; }));
+            });
+            zkouska.IsBackground = true;
+            zkouska.Start();
+        }
+
+        private void btnStop_Click(object sender, EventArgs e)
+        {
+            if (zkouska != null && zkouska.IsAlive)
+            {
+                zastavit = true;
+                return;
+            }
+            foreach (Deska deska in desky)
+                deska.prrZK();
+        }
+
+        //Průběh zkoušky ve vlákně; false, když se má zastavit
+        private bool provedZkousku(string nazev)
+        {
+            string slozka = Path.Combine(vysledky, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
+            Directory.CreateDirectory(slozka);
+            loguj("Zkouška spuštěna, výsledky do " + slozka);
+            foreach (Deska deska in desky)
+                if (!splneno(deska, deska.preZK(), "před zkouškou"))
+                    return false;
+            foreach (GPIOp panel in desky.OfType<GPIOp>())
+            {
+                if (!panel.isPowered() || !panel.setUnarmed())
+                {
+                    loguj("[" + panel.name + "] není napájen nebo odjištěn");
+                    return false;
+                }
+                loguj("[" + panel.name + "] čeká na Start");
+                while (!panel.startPressed())
+                {
+                    if (zastavit || panel.stopPressed())
+                        return false;
+                    Thread.Sleep(200);
+                }
+            }
+            foreach (Melveza melveza in desky.OfType<Melveza>())
+                melveza.setMeasureGlobal();
+            foreach (Deska deska in desky)
+                if (!splneno(deska, deska.priZK(), "při zkoušce"))
+                    return false;
+            foreach (GPIOg odpalovac in desky.OfType<GPIOg>())
+                if (!odpalovac.BUM())
+                    return false;
+            foreach (Deska deska in desky)
+                loguj("[" + deska.name + "] po zkoušce " + (deska.poZK() ? "OK" : "chyba"));
+            List<Melveza> nactene = desky.OfType<Melveza>().Where(m => m.loadTable()).ToList();
+            List<Deska> ulozene = desky.Where(d => d.saveCSV(slozka, nazev, ";")).ToList();
+            foreach (Melveza melveza in nactene)
+                Invoke(new MethodInvoker(delegate { melveza.drawGraph(slozka, nazev, ClientSize.Width, ClientSize.Height); }));
+            foreach (Melveza melveza in ulozene.OfType<Melveza>())
+                melveza.setMode("IDLE");
+            loguj("Zkouška dokončena");
+            return true;
+        }
+
+        //Selhání desky zastaví zkoušku, jen když je nezbytná (must)
+        private bool splneno(Deska deska, bool ok, string kdy)
+        {
+            if (!ok)
+                loguj("[" + deska.name + "] selhala " + kdy);
+            return ok || !deska.must;
+        }
+
+        private void btnUlozit_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new SaveFileDialog())
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    ulozNastaveni(dialog.FileName);
+            }
+        }
+
+        private void btnNacist_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new OpenFileDialog())
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                    nactiNastaveni(dialog.FileName);
+            }
+        }
+
+        //Nastavení zkoušky: řádek saveZK() každé desky
+        public void ulozNastaveni(string soubor)
+        {
+            File.WriteAllLines(soubor, desky.Select(d => d.saveZK()), Encoding.UTF8);
+            loguj("Nastavení uloženo do " + soubor);
+        }
+
+        //Každý řádek dostane každá deska, ta si vezme svůj
+        public void nactiNastaveni(string soubor)
+        {
+            string[] radky = File.ReadAllLines(soubor, Encoding.UTF8);
+            foreach (Deska deska in desky)
+            {
+                bool prevzato = false;
+                foreach (string radek in radky)
+                    if (deska.loadZK(radek))
+                        prevzato = true;
+                if (!prevzato)
+                    loguj("[" + deska.name + "] v nastavení není");
+            }
+            loguj("Nastavení načteno z " + soubor);
         }
 
         private void zalozky_SelectedIndexChanged(object sender, EventArgs e)
