@@ -822,7 +822,7 @@ namespace GarlaRen
                     txtI.Text = Math.Round(readedI, 3).ToString();
                     labuI.Text = "[A]";
                 }
-                if (readedR == double.NaN || readedR < 0.1)
+                if (double.IsNaN(readedR) || readedR < 0.1)
                 {
                     txtR.Text = "Zkrat";
                     labuR.Text = "";

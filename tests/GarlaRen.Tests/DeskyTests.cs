@@ -114,6 +114,12 @@ namespace GarlaRen.Tests
                     new[] { "labAibguU_M1", "labAibguI_M1", "labAibguR_M1", "labAibguVcc_M1" }.Select(n => Zarizeni.Prvek<Label>(okno, n).Text));
                 Assert.Equal("I", melveza.getMode());
 
+                // bez napětí i proudu
+                zarizeni.Nastav("M1", "U", "0");
+                zarizeni.Nastav("M1", "I", "0");
+                melveza.refreshContent();
+                Assert.Equal("Zkrat", Zarizeni.Prvek<TextBox>(okno, "txtMelveza_ M1", 2).Text);
+
                 zarizeni.Nastav("M1", "M", "D");
                 Zarizeni.Klikni(Zarizeni.Prvek<Button>(okno, "btnMelvezaReadR_M1"));
                 Assert.Contains("[Melveza] Nelze změřit", Zarizeni.Log(okno));
