@@ -9,7 +9,7 @@ namespace GarlaRen.Tests
         [Fact]
         public void ZDodaneKonfiguraceMaZalozkuKazdeDeskyAOtevrenyPort()
         {
-            using (new Zarizeni())
+            using (var zarizeni = new Zarizeni())
             using (var okno = new HlavniOkno())
             {
                 var zalozky = Zarizeni.Prvek<TabControl>(okno, "zalozky");
@@ -17,6 +17,15 @@ namespace GarlaRen.Tests
                     zalozky.TabPages.Cast<TabPage>().Select(z => z.Name));
                 Assert.True(okno.portFound);
                 Assert.Contains("Port /tmp/garlaren-melveza otevřen", Zarizeni.Log(okno));
+
+                // výběr záložky ji obnoví
+                zarizeni.Nastav("T1", "T", "1999");
+                okno.Show();
+                zalozky.SelectedIndex = 5;
+                Assert.Equal(19.99.ToString(), Zarizeni.Prvek<TextBox>(okno, "txtTep_T1").Text);
+
+                okno.Close();
+                Assert.False(okno.sport.IsOpen);
             }
         }
 
