@@ -33,7 +33,7 @@ namespace GarlaRen
             foreach (string radek in File.ReadAllLines(soubor, Encoding.UTF8))
             {
                 int i = radek.IndexOf('=');
-                if (i < 1 || radek.StartsWith("#"))
+                if (i < 1)
                     continue;
                 string klic = radek.Substring(0, i).Trim();
                 string hodnota = radek.Substring(i + 1).Trim();
@@ -59,7 +59,6 @@ namespace GarlaRen
             }
             catch (Exception ex)
             {
-                portFound = false;
                 loguj("Port " + port + " nelze otevřít (" + ex.Message + ")");
             }
 
