@@ -35,14 +35,14 @@ def nacti_desky():
     with open(os.path.join(ZDE, "desky.txt"), encoding="utf-8") as f:
         for radek in f:
             casti = radek.split()
-            if len(casti) == 3:
+            if len(casti) == 3 and not radek.startswith("#"):
                 desky.setdefault(casti[0], {})[casti[1]] = casti[2]
     zaznamy = {}
     for id in desky:
         soubor = os.path.join(ZDE, "zaznam_%s.txt" % id)
         if os.path.exists(soubor):
             with open(soubor, encoding="utf-8") as f:
-                zaznamy[id] = [r.strip() for r in f if r.strip()]
+                zaznamy[id] = [r.strip() for r in f if r.strip() and not r.startswith("#")]
     return desky, zaznamy
 
 

@@ -96,8 +96,8 @@ namespace GarlaRen.Tests
             string[] melveza = File.ReadAllLines(Path.Combine(slozka, "Melveza.csv"));
             Assert.Equal(new[] { "sep=;", "Zkouška Airbag A;", "Čas [s];Napětí [V];Proud [A];" }, melveza.Take(3));
             Assert.Equal(203, melveza.Length);
-            // vzorek 100 náhrady: u,i,ref; U = u * 2.5/ref / 0.2, I = i * 2.5/ref / (20 * 0.1)
-            string[] vzorek = File.ReadAllLines(Path.Combine(Zarizeni.Koren, "stubs", "zaznam_M1.txt"))[100].Split(',');
+            // vzorek 100 náhrady (za řádkem záhlaví): u,i,ref; U = u * 2.5/ref / 0.2, I = i * 2.5/ref / (20 * 0.1)
+            string[] vzorek = File.ReadAllLines(Path.Combine(Zarizeni.Koren, "stubs", "zaznam_M1.txt"))[1 + 100].Split(',');
             double u = double.Parse(vzorek[0]), i = double.Parse(vzorek[1]), reference = double.Parse(vzorek[2]);
             Assert.Equal(0.002.ToString() + ";" + (u * (2.5 / reference) / 0.2).ToString() + ";" + (i * (2.5 / reference) / 2.0).ToString() + ";", melveza[103]);
             Assert.Equal(new[] { "sep=;", "Zkouška Airbag A;", "Teplota [°C];", 23.1.ToString() + ";" }, File.ReadAllLines(Path.Combine(slozka, "Teploměr.csv")));
