@@ -657,6 +657,13 @@ namespace GarlaRen
                         return false;
                     }
                 }
+                if (!sWRN(cmdsw["TIMEDOWN"], cmdsr["TIMEDOWN"], countsDown))
+                {
+                    if (!sWRN(cmdsw["TIMEDOWN"], cmdsr["TIMEDOWN"], countsDown))
+                    {
+                        return false;
+                    }
+                }
                 return true;
             }
             else

@@ -104,6 +104,8 @@ namespace GarlaRen.Tests
 
             Assert.Equal(new[] { "I", "D", "I", "I", "M" }, new[] { "M1", "P1", "T1", "R1", "B1" }.Select(Mod));
             Assert.Equal("U", okno.desky.Find(d => d.id == "G1").sRead("X"));
+            // začátek a konec pulsu (0 a 2 ms) v krocích 0,1 ms
+            Assert.Equal(new[] { "0", "20" }, new[] { "J", "K" }.Select(okno.desky.Find(d => d.id == "M1").sRead));
             Assert.True(V(() => Zarizeni.Prvek<Button>(okno, "btnStart").Enabled));
         }
 
