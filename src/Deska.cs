@@ -43,10 +43,10 @@ namespace GarlaRen
         // combo box při zastavení zkoušky
         private System.Windows.Forms.ComboBox zkStopState;
 
-        private Dictionary<string, string> cmdsr;
-        private Dictionary<string, string> cmdsw;
+        private Dictionary<string, string> cmdsr = new Dictionary<string, string>();
+        private Dictionary<string, string> cmdsw = new Dictionary<string, string>();
 
-        private Dictionary<string, string> cmdss;
+        private Dictionary<string, string> cmdss = new Dictionary<string, string>();
 
         private readonly Dictionary<string, string> vals = new Dictionary<string, string>() { { "ON", "1" }, { "OFF", "0" } };
 
@@ -55,7 +55,6 @@ namespace GarlaRen
         {
             parseCmds(funs);
 
-            if (cmdsr.Count() > 0)
             {
                 manCtrl = new GroupBox();
                 zkPreG = new GroupBox();

@@ -18,9 +18,9 @@ namespace GarlaRen {
 		private GroupBox zkPriG;
 		private GroupBox zkPoG;
 		private GroupBox zkStopG;
-		private Dictionary<string, string> cmdsr;
-		private Dictionary<string, string> cmdsw;
-		private Dictionary<string, string> cmdss;
+		private Dictionary<string, string> cmdsr = new Dictionary<string, string>();
+		private Dictionary<string, string> cmdsw = new Dictionary<string, string>();
+		private Dictionary<string, string> cmdss = new Dictionary<string, string>();
 
 		//											Název funkce/cmdRead/cmdWrite/cmdSave
 		public GPIOb(HlavniOkno parent, string id, string name, string type, int timeout, bool must, string funs) : base(parent, id, name, type, timeout, must) {
@@ -448,7 +448,7 @@ namespace GarlaRen {
 		}
 		public override string saveZK() {
 			string zkline = id.ToString() + ",";
-			if(checkPreState.Count() == checkPriState.Count() && checkPriState.Count() == checkPoState.Count() && checkPoState.Count() == checkStopState.Count()) {
+			if(checkPreState != null && checkPreState.Count() == checkPriState.Count() && checkPriState.Count() == checkPoState.Count() && checkPoState.Count() == checkStopState.Count()) {
 				string[] items = new string[checkPreState.Count()];
 				int i = 0;
 				foreach(CheckBox cb in checkPreState) {
@@ -478,6 +478,7 @@ namespace GarlaRen {
 			return zkline;
 		}
 		public override void fillContent() {
+			if(checkState == null) return;
 			foreach(CheckBox cb in checkState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					cb.CheckState = CheckState.Indeterminate;
@@ -539,6 +540,7 @@ namespace GarlaRen {
 		}
 
 		private void refreshCheckState() {
+			if(checkState == null) return;
 			foreach(CheckBox cb in checkState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					string state = sRead(cmdsr[cb.Tag.ToString()]);

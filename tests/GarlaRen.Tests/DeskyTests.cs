@@ -72,6 +72,27 @@ namespace GarlaRen.Tests
         }
 
         [Fact]
+        public void GPIOmAGPIObBezPlatneFunkceMajiZalozkuAleZkouskuNeprovedou()
+        {
+            using (var okno = new HlavniOkno())
+            {
+                foreach (string funkce in new[] { "Airbag/A", null })
+                {
+                    Deska[] desky = { new GPIOm(okno, "R2", "Relé 2", "GPIOm", 50, false, funkce), new GPIOb(okno, "B2", "Výstupy 2", "GPIOb", 50, false, funkce) };
+                    foreach (Deska deska in desky)
+                    {
+                        deska.createTab();
+                        deska.showTab();
+                        deska.refreshContent();
+                        Assert.False(deska.preZK());
+                        Assert.False(deska.loadZK(deska.saveZK()));
+                    }
+                }
+                Assert.Contains("Akce před zkouškou není definována", Zarizeni.Log(okno));
+            }
+        }
+
+        [Fact]
         public void TeplomerNacteTeplotuZapisePrumerAObnovaVyberePrumer()
         {
             using (var zarizeni = new Zarizeni())
