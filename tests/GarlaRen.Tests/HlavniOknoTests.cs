@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -37,6 +39,33 @@ namespace GarlaRen.Tests
                 Assert.False(okno.portFound);
                 Assert.Contains("nelze otevřít", Zarizeni.Log(okno));
                 Assert.Equal(6, Zarizeni.Prvek<TabControl>(okno, "zalozky").TabCount);
+            }
+        }
+
+        [Fact]
+        public void ZkouskaBezAdresareVysledkuSeZastaviAStartJdeZnovu()
+        {
+            string konfigurace = File.ReadAllText(Zarizeni.Konfigurace);
+            File.WriteAllLines(Zarizeni.Konfigurace, konfigurace.Split('\n').Where(r => !r.StartsWith("vysledky=")));
+            try
+            {
+                using (var okno = new HlavniOkno())
+                {
+                    okno.Show();
+                    var start = Zarizeni.Prvek<Button>(okno, "btnStart");
+                    Zarizeni.Klikni(start);
+                    for (int i = 0; i < 100 && !start.Enabled; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(50);
+                    }
+                    Assert.True(start.Enabled);
+                    Assert.Contains("Zkouška zastavena", Zarizeni.Log(okno));
+                }
+            }
+            finally
+            {
+                File.WriteAllText(Zarizeni.Konfigurace, konfigurace);
             }
         }
 

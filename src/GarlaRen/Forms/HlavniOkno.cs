@@ -140,7 +140,16 @@ namespace GarlaRen
             string nazev = txtNazev.Text;
             zkouska = new Thread(delegate ()
             {
-                if (!provedZkousku(nazev))
+                bool dokoncena = false;
+                try
+                {
+                    dokoncena = provedZkousku(nazev);
+                }
+                catch (Exception ex)
+                {
+                    loguj("Chyba zkoušky (" + ex.Message + ")");
+                }
+                if (!dokoncena)
                 {
                     foreach (Deska deska in desky)
                         deska.prrZK();
