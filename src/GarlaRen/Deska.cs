@@ -425,7 +425,7 @@ namespace GarlaRen
         public virtual Boolean loadZK(String zkline) { return true; }
 
         // uložení parameteru závaží do řetez. reprezentace
-        public virtual String saveZK() { return id.ToString() + ",,,,"; }
+        public virtual String saveZK() { return id + ",,,,"; }
 
         // ukládání csv souboru s výsledky
         public virtual Boolean saveCSV(String dirActZk, String zkTitle, String csvSep) { return false; }

@@ -45,7 +45,7 @@ namespace GarlaRen {
 					checkPoState[i] = new CheckBox();
 					checkStopState[i] = new CheckBox();
 					saveState[i] = new Button();
-					checkState[i].Name = "labGPIObCheck-" + i.ToString() + "_" + id;
+					checkState[i].Name = "labGPIObCheck-" + i + "_" + id;
 					checkState[i].Checked = false;
 					checkState[i].Top = 30 + i * 32;
 					checkState[i].Left = 32;
@@ -53,7 +53,7 @@ namespace GarlaRen {
 					checkState[i].Width = 132;
 					checkState[i].Enabled = false;
 					checkState[i].Tag = key;
-					checkPreState[i].Name = "labGPIObCheckPre-" + i.ToString() + "_" + id;
+					checkPreState[i].Name = "labGPIObCheckPre-" + i + "_" + id;
 					checkPreState[i].Checked = false;
 					checkPreState[i].Top = 30 + i * 32;
 					checkPreState[i].Left = 32;
@@ -62,7 +62,7 @@ namespace GarlaRen {
 					checkPreState[i].Enabled = false;
 					checkPreState[i].CheckState = CheckState.Unchecked;
 					checkPreState[i].Tag = key;
-					checkPriState[i].Name = "labGPIObCheckPri-" + i.ToString() + "_" + id;
+					checkPriState[i].Name = "labGPIObCheckPri-" + i + "_" + id;
 					checkPriState[i].Checked = false;
 					checkPriState[i].Top = 30 + i * 32;
 					checkPriState[i].Left = 32;
@@ -71,7 +71,7 @@ namespace GarlaRen {
 					checkPriState[i].Enabled = false;
 					checkPriState[i].CheckState = CheckState.Unchecked;
 					checkPriState[i].Tag = key;
-					checkPoState[i].Name = "labGPIObCheckPo-" + i.ToString() + "_" + id;
+					checkPoState[i].Name = "labGPIObCheckPo-" + i + "_" + id;
 					checkPoState[i].Checked = false;
 					checkPoState[i].Top = 30 + i * 32;
 					checkPoState[i].Left = 32;
@@ -80,7 +80,7 @@ namespace GarlaRen {
 					checkPoState[i].Enabled = false;
 					checkPoState[i].CheckState = CheckState.Unchecked;
 					checkPoState[i].Tag = key;
-					checkStopState[i].Name = "labGPIObCheckStop-" + i.ToString() + "_" + id;
+					checkStopState[i].Name = "labGPIObCheckStop-" + i + "_" + id;
 					checkStopState[i].Checked = false;
 					checkStopState[i].Top = 30 + i * 32;
 					checkStopState[i].Left = 32;
@@ -89,7 +89,7 @@ namespace GarlaRen {
 					checkStopState[i].Enabled = false;
 					checkStopState[i].CheckState = CheckState.Unchecked;
 					checkStopState[i].Tag = key;
-					saveState[i].Name = "labGPIObSave-" + i.ToString() + "_" + id;
+					saveState[i].Name = "labGPIObSave-" + i + "_" + id;
 					saveState[i].Text = "Uložit trvale";
 					saveState[i].Top = 30 + i * 32;
 					saveState[i].Left = 32 + 138;
@@ -366,7 +366,7 @@ namespace GarlaRen {
 			if(zkline == null) return false;
 			string[] its = zkline.Split(',');
 			if(its.Count() > 4) {
-				if(its[0] == id.ToString()) {
+				if(its[0] == id) {
 					string[] pres = its[1].Split(';');
 					string[] pris = its[2].Split(';');
 					string[] pos = its[3].Split(';');
@@ -447,7 +447,7 @@ namespace GarlaRen {
 			return false;
 		}
 		public override string saveZK() {
-			string zkline = id.ToString() + ",";
+			string zkline = id + ",";
 			if(checkPreState != null && checkPreState.Count() == checkPriState.Count() && checkPriState.Count() == checkPoState.Count() && checkPoState.Count() == checkStopState.Count()) {
 				string[] items = new string[checkPreState.Count()];
 				int i = 0;
@@ -482,57 +482,57 @@ namespace GarlaRen {
 			foreach(CheckBox cb in checkState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					cb.CheckState = CheckState.Indeterminate;
-					manCtrl.Controls.Add(cb as Control);
+					manCtrl.Controls.Add(cb);
 				} else {
 					loguj("Chybná funkce " + cb.Tag.ToString());
 				}
 			}
 			foreach(Button bt in saveState) {
 				if(cmdss.Keys.Contains(bt.Tag.ToString()) && cmdsw.Keys.Contains(bt.Tag.ToString())) {
-					manCtrl.Controls.Add(bt as Control);
+					manCtrl.Controls.Add(bt);
 				}
 			}
-			myPage.Controls.Add(manCtrl as Control);
+			myPage.Controls.Add(manCtrl);
 			foreach(CheckBox cb in checkPreState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					cb.CheckState = CheckState.Indeterminate;
-					zkPreG.Controls.Add(cb as Control);
+					zkPreG.Controls.Add(cb);
 					cb.CheckState = CheckState.Unchecked;
 				} else {
 					loguj("Chybná funkce " + cb.Tag.ToString());
 				}
 			}
-			myPage.Controls.Add(zkPreG as Control);
+			myPage.Controls.Add(zkPreG);
 			foreach(CheckBox cb in checkPriState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					cb.CheckState = CheckState.Indeterminate;
-					zkPriG.Controls.Add(cb as Control);
+					zkPriG.Controls.Add(cb);
 					cb.CheckState = CheckState.Unchecked;
 				} else {
 					loguj("Chybná funkce " + cb.Tag.ToString());
 				}
 			}
-			myPage.Controls.Add(zkPriG as Control);
+			myPage.Controls.Add(zkPriG);
 			foreach(CheckBox cb in checkPoState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					cb.CheckState = CheckState.Indeterminate;
-					zkPoG.Controls.Add(cb as Control);
+					zkPoG.Controls.Add(cb);
 					cb.CheckState = CheckState.Unchecked;
 				} else {
 					loguj("Chybná funkce " + cb.Tag.ToString());
 				}
 			}
-			myPage.Controls.Add(zkPoG as Control);
+			myPage.Controls.Add(zkPoG);
 			foreach(CheckBox cb in checkStopState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					cb.CheckState = CheckState.Indeterminate;
-					zkStopG.Controls.Add(cb as Control);
+					zkStopG.Controls.Add(cb);
 					cb.CheckState = CheckState.Unchecked;
 				} else {
 					loguj("Chybná funkce " + cb.Tag.ToString());
 				}
 			}
-			myPage.Controls.Add(zkStopG as Control);
+			myPage.Controls.Add(zkStopG);
 		}
 
 		public override void refreshContent() {

@@ -181,7 +181,7 @@ namespace GarlaRen
             for (c = 0; c < 3; c++)
             {
                 f = false;
-                System.Threading.Thread.Sleep((int)(SampleTime));
+                System.Threading.Thread.Sleep(SampleTime);
                 inds = null;
                 try
                 {

@@ -392,7 +392,7 @@ namespace GarlaRen
                 string[] zkbits = zkline.Split(',');
                 if (zkbits.Count() > 4)
                 {
-                    if (zkbits[0] == id.ToString())
+                    if (zkbits[0] == id)
                     {
                         if (cmdsr.ContainsKey(zkbits[1]))
                         {
@@ -427,7 +427,7 @@ namespace GarlaRen
 
         public override string saveZK()
         {
-            string outline = id.ToString() + ",";
+            string outline = id + ",";
             if (cmdsr.ContainsKey(zkPreState.Text))
             {
                 outline += zkPreState.Text;

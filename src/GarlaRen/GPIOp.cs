@@ -21,7 +21,7 @@ namespace GarlaRen
         private void parseCmds(string funs)
         {
             bool df = true;
-            if ((object)funs == null)
+            if (funs == null)
             {
                 loguj("Nedefinovány funkce");
             }
@@ -62,7 +62,7 @@ namespace GarlaRen
                 foreach (string key in cmdsr.Keys)
                 {
                     // make sure all (necessary) functions are set
-                    if ((object)cmdsr[key] == null)
+                    if (cmdsr[key] == null)
                     {
                         df = false;
                     }
@@ -75,7 +75,7 @@ namespace GarlaRen
                 {
                     foreach (string key in cmdsw.Keys)
                     {
-                        if ((object)cmdsw[key] == null)
+                        if (cmdsw[key] == null)
                         {
                             df = false;
                         }
@@ -94,17 +94,17 @@ namespace GarlaRen
         public bool isUnarmed()
         {
             string ind = null;
-            if ((object)cmdsr["LED-unarmed"] == null)
+            if (cmdsr["LED-unarmed"] == null)
             {
                 loguj("Funkce odjištění nebyla definována");
                 return false;
             }
 
             ind = getMode();
-            if ((object)ind == null || ind != modes["MEASURE"])
+            if (ind == null || ind != modes["MEASURE"])
             {
                 ind = getMode();
-                if ((object)ind == null || ind != modes["MEASURE"])
+                if (ind == null || ind != modes["MEASURE"])
                 {
                     return false;
                 }
@@ -129,7 +129,7 @@ namespace GarlaRen
         private bool isSetOn(string cmd_key)
         {
             string ind = null;
-            if ((object)cmdsr[cmd_key] == null)
+            if (cmdsr[cmd_key] == null)
             {
                 loguj("Funkce " + cmd_key + " nebyla definována");
                 return false;

@@ -253,7 +253,7 @@ namespace GarlaRen
             btnReadR.Left = 132;
             btnReadR.Width = 100;
             btnReadR.Tag = "R";
-            btnReadR.Click += new System.EventHandler(MelvezaReadR_Click); ;
+            btnReadR.Click += new System.EventHandler(MelvezaReadR_Click);
 
 
 
@@ -331,7 +331,7 @@ namespace GarlaRen
             selMinR.Left = 132;
             selMinR.Width = 100;
             selMinR.DecimalPlaces = 1;
-            selMinR.ValueChanged += new System.EventHandler(MelvezaRm_Change); ;
+            selMinR.ValueChanged += new System.EventHandler(MelvezaRm_Change);
 
             selMaxR = new NumericUpDown();
             selMaxR.Maximum = (decimal)(maxR);
@@ -343,7 +343,7 @@ namespace GarlaRen
             selMaxR.Left = 132;
             selMaxR.Width = 100;
             selMaxR.DecimalPlaces = 1;
-            selMaxR.ValueChanged += new System.EventHandler(MelvezaRm_Change); ;
+            selMaxR.ValueChanged += new System.EventHandler(MelvezaRm_Change);
 
             selTup = new NumericUpDown();
             selTup.Maximum = (decimal)(maxT*1000.0);
@@ -355,7 +355,7 @@ namespace GarlaRen
             selTup.Left = 132;
             selTup.Width = 100;
             selTup.DecimalPlaces = 2;
-            selTup.ValueChanged += new System.EventHandler(MelvezaTup_Change); ;
+            selTup.ValueChanged += new System.EventHandler(MelvezaTup_Change);
 
             selTdown = new NumericUpDown();
             selTdown.Maximum = (decimal)(maxT * 1000.0);
@@ -367,7 +367,7 @@ namespace GarlaRen
             selTdown.Left = 132;
             selTdown.Width = 100;
             selTdown.DecimalPlaces = 2;
-            selTdown.ValueChanged += new System.EventHandler(MelvezaTup_Change); ;
+            selTdown.ValueChanged += new System.EventHandler(MelvezaTup_Change);
             selTdown.Enabled = false;
 
 
@@ -694,7 +694,7 @@ namespace GarlaRen
         private double calcU(UInt16 hodU, UInt16 hodRef)
         {
             if (hodRef > 0 && hodU > 0)
-                return ((double)hodU * (Vref / (double)hodRef)) / divU;
+                return (hodU * (Vref / hodRef)) / divU;
             else 
                 return 0.0;
         }
@@ -702,7 +702,7 @@ namespace GarlaRen
         private double calcI(UInt16 hodI, UInt16 hodRef)
         {
             if (hodRef > 0 && hodI > 0)
-                return ((double)hodI * (Vref / (double)hodRef)) / (ampI*meaR);
+                return (hodI * (Vref / hodRef)) / (ampI*meaR);
             else
                 return 0.0;
         }
@@ -711,9 +711,9 @@ namespace GarlaRen
         {
             if (readedReflevel > 0)
             {
-                readedVcc = (Vref * (double)(levels - 1)) / (double)readedReflevel;
+                readedVcc = (Vref * (levels - 1)) / readedReflevel;
 
-                double uha = readedVcc / (double)(levels-1);
+                double uha = readedVcc / (levels-1);
 
                 if (readedUlevel < 40)
                 {
@@ -726,19 +726,19 @@ namespace GarlaRen
                     else
                     {
                         readedR = 0;
-                        readedI = ((double)readedIlevel * uha) / (ampI * meaR);
+                        readedI = (readedIlevel * uha) / (ampI * meaR);
                     }
                 }
                 else if (readedIlevel < 7)
                 {
                     readedI = 0.0;
                     readedR = double.PositiveInfinity;
-                    readedU = (double)readedUlevel * uha / ampU;
+                    readedU = readedUlevel * uha / ampU;
                 }
                 else
                 {
-                    readedU = (double)readedUlevel * uha / ampU;
-                    readedI = ((double)readedIlevel * uha) / (ampI * meaR);
+                    readedU = readedUlevel * uha / ampU;
+                    readedI = (readedIlevel * uha) / (ampI * meaR);
                     readedR = readedU / readedI;
                 }
             }
@@ -1260,7 +1260,7 @@ namespace GarlaRen
 
         public override bool preZK()
         {
-            if (setTime((double)(double)selTup.Value / 1000.0, (double)(double)selTdown.Value / 1000.0))
+            if (setTime((double)selTup.Value / 1000.0, (double)selTdown.Value / 1000.0))
             {
                 if (isMode("IDLE")) // jeste nez spustim mereni R, overim ze jednotka je v klidu a ne v modu DONE (namerena data by se prepsala)
                 {
@@ -1274,7 +1274,7 @@ namespace GarlaRen
                         if (parseRlevels() || parseRlevels())
                         {
                             calculateR();
-                            if (readedR >= (double)(double)selMinR.Value && readedR <= (double)(double)selMaxR.Value)
+                            if (readedR >= (double)selMinR.Value && readedR <= (double)selMaxR.Value)
                             {
                                 loguj("Zkontrolovaný R je " + Math.Round(readedR, 1).ToString() + " [Ω] - OK");
                                 return true;
@@ -1356,7 +1356,7 @@ namespace GarlaRen
                 string[] speces = zkline.Split(',');
                 if (speces.Count() > 1)
                 {
-                    if (speces[0] == id.ToString())
+                    if (speces[0] == id)
                     {
                         string[] vals = speces[1].Split(';');
                         if (vals.Count() > 3)
@@ -1431,7 +1431,7 @@ namespace GarlaRen
 
         public override string saveZK()
         {
-            string res = id.ToString() + ",";
+            string res = id + ",";
             res += selMinR.Value.ToString().Replace(',', '.');
             res += ";";
             res += selMaxR.Value.ToString().Replace(',', '.');
