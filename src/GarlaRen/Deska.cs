@@ -437,7 +437,6 @@ namespace GarlaRen
         // zobrazení záložky
         public void createTab()
         {
-            myPage = null;
             myPage = new TabPage(name);
             myPage.Name = name;
             fillContent();

@@ -111,7 +111,6 @@ namespace GarlaRen
             }
             
             // po nastavení stavu pípunuto a současně i v měření, testujeme aktuální stav
-            ind = null;
             ind = sRead(cmdsr["LED-unarmed"]);
             if (ind != null && ind == vals["ON"])
             {

@@ -1447,10 +1447,8 @@ namespace GarlaRen
             var f = new GrafoveOkno(name, dirActZk, zkTitle, winW, winH, readedTable, (int)ADC_maxRate);
             f.Parent = parent.Parent;
             f.StartPosition = FormStartPosition.CenterParent;
-            string response = "";
             if (f.ShowDialog(parent) == DialogResult.OK)
             {
-                response = f.ranswer;
                 f.Dispose();
                 return true;
             }
