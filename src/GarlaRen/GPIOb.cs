@@ -544,9 +544,9 @@ namespace GarlaRen {
 			foreach(CheckBox cb in checkState) {
 				if(cmdsr.Keys.Contains(cb.Tag.ToString())) {
 					string state = sRead(cmdsr[cb.Tag.ToString()]);
-					if(state == "1") {
+					if(state == vals["ON"]) {
 						cb.CheckState = CheckState.Checked;
-					} else if(state == "0") {
+					} else if(state == vals["OFF"]) {
 						cb.CheckState = CheckState.Unchecked;
 					} else {
 						cb.CheckState = CheckState.Indeterminate;

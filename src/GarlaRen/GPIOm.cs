@@ -482,7 +482,7 @@ namespace GarlaRen
             foreach (string key in cmdsr.Keys)
             {
                 string r = sRead(cmdsr[key]);
-                if (r == "1")
+                if (r == vals["ON"])
                 {
                     selState.Text = key;
                     state = true;

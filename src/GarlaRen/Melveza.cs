@@ -894,7 +894,7 @@ namespace GarlaRen
 
                 System.Threading.Thread.Sleep(1000);
 
-                if (getMode() == "R")
+                if (getMode() == modes["RESISTIVITY"])
                 {
                     txtState.Text = lstavy["R"];
 
@@ -1268,7 +1268,7 @@ namespace GarlaRen
 
                     System.Threading.Thread.Sleep(1000);
 
-                    if (getMode() == "R")
+                    if (getMode() == modes["RESISTIVITY"])
                     {
                         System.Threading.Thread.Sleep(2000);//2s mereni R
                         if (parseRlevels() || parseRlevels())
