@@ -20,7 +20,7 @@ namespace GarlaRen
         private Label labuR;
         private Label labVcc;
         private Label labuVcc;
-        private Label astate;
+        private Label labState;
         private TextBox txtU;
         private TextBox txtI;
         private TextBox txtR;
@@ -147,12 +147,12 @@ namespace GarlaRen
             txtState.ReadOnly = true;
             txtState.BackColor = System.Drawing.SystemColors.Info;
 
-            astate = new Label();
-            astate.Text = "Stav:";
-            astate.Name = "labMelvezaState_" + id;
-            astate.Top = 32;
-            astate.Left = 32;
-            astate.Width = 86;
+            labState = new Label();
+            labState.Text = "Stav:";
+            labState.Name = "labMelvezaState_" + id;
+            labState.Top = 32;
+            labState.Left = 32;
+            labState.Width = 86;
 
             labU = new Label();
             labU.Text = "Napětí:";
@@ -674,21 +674,21 @@ namespace GarlaRen
         public uint getCapturedLen()
         {
             string readCmd = null;
-            uint countsUp = 0;
+            uint capturedLen = 0;
 
             readCmd = sRead(cmdsr["LENGTH"]);
             if (readCmd != null)
             {
                 try
                 {
-                    countsUp = uint.Parse(readCmd);
+                    capturedLen = uint.Parse(readCmd);
                 }
                 catch
                 {
-                    countsUp = 0;
+                    capturedLen = 0;
                 }
             }
-            return countsUp;
+            return capturedLen;
         }
 
         private double calcU(UInt16 hodU, UInt16 hodRef)
@@ -713,7 +713,7 @@ namespace GarlaRen
             {
                 readedVcc = (Vref * (levels - 1)) / readedReflevel;
 
-                double uha = readedVcc / (levels-1);
+                double uPerLevel = readedVcc / (levels-1);
 
                 if (readedUlevel < 40)
                 {
@@ -726,19 +726,19 @@ namespace GarlaRen
                     else
                     {
                         readedR = 0;
-                        readedI = (readedIlevel * uha) / (ampI * meaR);
+                        readedI = (readedIlevel * uPerLevel) / (ampI * meaR);
                     }
                 }
                 else if (readedIlevel < 7)
                 {
                     readedI = 0.0;
                     readedR = double.PositiveInfinity;
-                    readedU = readedUlevel * uha / ampU;
+                    readedU = readedUlevel * uPerLevel / ampU;
                 }
                 else
                 {
-                    readedU = readedUlevel * uha / ampU;
-                    readedI = (readedIlevel * uha) / (ampI * meaR);
+                    readedU = readedUlevel * uPerLevel / ampU;
+                    readedI = (readedIlevel * uPerLevel) / (ampI * meaR);
                     readedR = readedU / readedI;
                 }
             }
@@ -1029,7 +1029,7 @@ namespace GarlaRen
                 {
                     readedTable = new Double[returnedSamples, 2];
                     readedSuccess = new bool[returnedSamples];
-                    string[] speces = new string[returnedSamples];
+                    string[] pieces = new string[returnedSamples];
 
                     for (i = 0; i < returnedSamples; i++)
                     {
@@ -1058,14 +1058,14 @@ namespace GarlaRen
                             cnt1 += ret1;
                         }
                         auxline = new String(recbuff); // nacti retezec z bufferu
-                        speces = auxline.Split('\n'); 
-                        if (speces.Count() < ((99 * returnedSamples) / 100))
+                        pieces = auxline.Split('\n'); 
+                        if (pieces.Count() < ((99 * returnedSamples) / 100))
                             noerr+=10;
-                        for (i = 0; i < returnedSamples && i < speces.Count(); i++) //projede to vsechny radky
+                        for (i = 0; i < returnedSamples && i < pieces.Count(); i++) //projede to vsechny radky
                         {
-                            if (speces[i] != null) 
+                            if (pieces[i] != null) 
                             {
-                                string[] lines2split = speces[i].Split(',');
+                                string[] lines2split = pieces[i].Split(',');
                                 UInt16 ii = 0;
                                 UInt16 iu = 0;
                                 UInt16 ir = 0;
@@ -1353,12 +1353,12 @@ namespace GarlaRen
         {
             if (zkline != null)
             {
-                string[] speces = zkline.Split(',');
-                if (speces.Count() > 1)
+                string[] pieces = zkline.Split(',');
+                if (pieces.Count() > 1)
                 {
-                    if (speces[0] == id)
+                    if (pieces[0] == id)
                     {
-                        string[] vals = speces[1].Split(';');
+                        string[] vals = pieces[1].Split(';');
                         if (vals.Count() > 3)
                         {
                             decimal val = 0;
@@ -1461,7 +1461,7 @@ namespace GarlaRen
 
         public override void fillContent()
         {
-            manCtrl.Controls.Add(astate);
+            manCtrl.Controls.Add(labState);
             manCtrl.Controls.Add(labU);
             manCtrl.Controls.Add(labI);
             manCtrl.Controls.Add(labR);
