@@ -7,8 +7,6 @@ using System.Threading;
 
 namespace GarlaRen
 {
-    // ========== Záznamové zařízení ==========
-
     public class Deska {
         public String id;
         public String name;

@@ -9,8 +9,6 @@ using System.Threading;
 
 namespace GarlaRen
 {
-    // ========== Teplomer ==========
-
     public class Teplomer : Deska
     {
 
