@@ -55,121 +55,119 @@ namespace GarlaRen
         {
             parseCmds(funs);
 
+            manCtrl = new GroupBox();
+            zkPreG = new GroupBox();
+            zkPriG = new GroupBox();
+            zkPoG = new GroupBox();
+            zkStopG = new GroupBox();
+
+            selState = new TextBox();
+
+            zkPreState = new ComboBox();
+            zkPriState = new ComboBox();
+            zkPoState = new ComboBox();
+            zkStopState = new ComboBox();
+
+
+            // before zkouška
+            zkPreState.Name = "zkPreState_" + id;
+            zkPreState.Top = 30;
+            zkPreState.Left = 32;
+            zkPreState.Width = 100;
+            zkPreState.Text = "";
+            zkPreState.DropDownStyle = ComboBoxStyle.DropDownList;
+            // při zkoušce
+            zkPriState.Name = "zkPriState_" + id;
+            zkPriState.Top = 30;
+            zkPriState.Left = 32;
+            zkPriState.Width = 100;
+            zkPriState.Text = "";
+            zkPriState.DropDownStyle = ComboBoxStyle.DropDownList;
+            // po zkoušce
+            zkPoState.Name = "zkPoState_" + id;
+            zkPoState.Top = 30;
+            zkPoState.Left = 32;
+            zkPoState.Width = 100;
+            zkPoState.Text = "";
+            zkPoState.DropDownStyle = ComboBoxStyle.DropDownList;
+            // při zastavení zkoušky
+            zkStopState.Name = "zkStopState_" + id;
+            zkStopState.Top = 30;
+            zkStopState.Left = 32;
+            zkStopState.Width = 100;
+            zkStopState.Text = "";
+            zkStopState.DropDownStyle = ComboBoxStyle.DropDownList;
+
+            // zvolená podmínka
+            selState.Text = "";
+            selState.Name = "txtGPIOm_ " + id;
+            selState.Top = 30;
+            selState.Left = 32;
+            selState.Width = 100;
+            selState.ReadOnly = true;
+            selState.BackColor = System.Drawing.SystemColors.Info;
+
+            // manuální ovládání
+            manCtrl.Name = "manCtrl_" + id;
+            manCtrl.Text = "Manuální ovládání";
+            manCtrl.Width = 290;
+            manCtrl.Top = 24;
+            manCtrl.Left = 16;
+
+            setState = new Button[cmdsr.Count()];
             {
-                manCtrl = new GroupBox();
-                zkPreG = new GroupBox();
-                zkPriG = new GroupBox();
-                zkPoG = new GroupBox();
-                zkStopG = new GroupBox();
-
-                selState = new TextBox();
-
-                zkPreState = new ComboBox();
-                zkPriState = new ComboBox();
-                zkPoState = new ComboBox();
-                zkStopState = new ComboBox();
-
-
-                // before zkouška
-                zkPreState.Name = "zkPreState_" + id;
-                zkPreState.Top = 30;
-                zkPreState.Left = 32;
-                zkPreState.Width = 100;
-                zkPreState.Text = "";
-                zkPreState.DropDownStyle = ComboBoxStyle.DropDownList;
-                // při zkoušce
-                zkPriState.Name = "zkPriState_" + id;
-                zkPriState.Top = 30;
-                zkPriState.Left = 32;
-                zkPriState.Width = 100;
-                zkPriState.Text = "";
-                zkPriState.DropDownStyle = ComboBoxStyle.DropDownList;
-                // po zkoušce
-                zkPoState.Name = "zkPoState_" + id;
-                zkPoState.Top = 30;
-                zkPoState.Left = 32;
-                zkPoState.Width = 100;
-                zkPoState.Text = "";
-                zkPoState.DropDownStyle = ComboBoxStyle.DropDownList;
-                // při zastavení zkoušky
-                zkStopState.Name = "zkStopState_" + id;
-                zkStopState.Top = 30;
-                zkStopState.Left = 32;
-                zkStopState.Width = 100;
-                zkStopState.Text = "";
-                zkStopState.DropDownStyle = ComboBoxStyle.DropDownList;
-
-                // zvolená podmínka
-                selState.Text = "";
-                selState.Name = "txtGPIOm_ " + id;
-                selState.Top = 30;
-                selState.Left = 32;
-                selState.Width = 100;
-                selState.ReadOnly = true;
-                selState.BackColor = System.Drawing.SystemColors.Info;
-
-                // manuální ovládání
-                manCtrl.Name = "manCtrl_" + id;
-                manCtrl.Text = "Manuální ovládání";
-                manCtrl.Width = 290;
-                manCtrl.Top = 24;
-                manCtrl.Left = 16;
-
-                setState = new Button[cmdsr.Count()];
+                ushort i = 0;
+                foreach (string key in cmdsr.Keys)
                 {
-                    ushort i = 0;
-                    foreach (string key in cmdsr.Keys)
-                    {
-                        // before zkouška
-                        zkPreState.Items.Add(key);
-                        // při zkoušce
-                        zkPriState.Items.Add(key);
-                        // po zkoušce
-                        zkPoState.Items.Add(key);
-                        // při zastavení zkoušky
-                        zkStopState.Items.Add(key);
+                    // before zkouška
+                    zkPreState.Items.Add(key);
+                    // při zkoušce
+                    zkPriState.Items.Add(key);
+                    // po zkoušce
+                    zkPoState.Items.Add(key);
+                    // při zastavení zkoušky
+                    zkStopState.Items.Add(key);
 
-                        setState[i] = new Button();
-                        setState[i].Name = "labGPIOmSet-" + i + "_" + id;
-                        setState[i].Text = key;
-                        setState[i].Top = 62 + i * 32;
-                        setState[i].Left = 32;
-                        setState[i].Width = 100;
-                        setState[i].Enabled = false;
-                        setState[i].Tag = key;
-                        if (cmdsw.Keys.Contains(key))
-                        {
-                            setState[i].Enabled = true;
-                            setState[i].Click += GPIOmSet_Click;
-                        }
-                        i++;
+                    setState[i] = new Button();
+                    setState[i].Name = "labGPIOmSet-" + i + "_" + id;
+                    setState[i].Text = key;
+                    setState[i].Top = 62 + i * 32;
+                    setState[i].Left = 32;
+                    setState[i].Width = 100;
+                    setState[i].Enabled = false;
+                    setState[i].Tag = key;
+                    if (cmdsw.Keys.Contains(key))
+                    {
+                        setState[i].Enabled = true;
+                        setState[i].Click += GPIOmSet_Click;
                     }
-                    manCtrl.Height = 80 + i * 32;
-                    zkPreG.Name = "zkPreG_" + id;
-                    zkPreG.Text = "Před zkouškou";
-                    zkPreG.Width = 180;
-                    zkPreG.Height = 80 + i * 32;
-                    zkPreG.Top = 24;
-                    zkPreG.Left = 322;
-                    zkPriG.Name = "zkPriG_" + id;
-                    zkPriG.Text = "Při zkoušce";
-                    zkPriG.Width = 180;
-                    zkPriG.Height = 80 + i * 32;
-                    zkPriG.Top = 24;
-                    zkPriG.Left = 518;
-                    zkPoG.Name = "zkPoG_" + id;
-                    zkPoG.Text = "Po zkoušce";
-                    zkPoG.Width = 180;
-                    zkPoG.Height = 80 + i * 32;
-                    zkPoG.Top = 24;
-                    zkPoG.Left = 714;
-                    zkStopG.Name = "zkStopG_" + id;
-                    zkStopG.Text = "Při zastavení zkoušky";
-                    zkStopG.Width = 180;
-                    zkStopG.Height = 80 + i * 32;
-                    zkStopG.Top = 24;
-                    zkStopG.Left = 910;
+                    i++;
                 }
+                manCtrl.Height = 80 + i * 32;
+                zkPreG.Name = "zkPreG_" + id;
+                zkPreG.Text = "Před zkouškou";
+                zkPreG.Width = 180;
+                zkPreG.Height = 80 + i * 32;
+                zkPreG.Top = 24;
+                zkPreG.Left = 322;
+                zkPriG.Name = "zkPriG_" + id;
+                zkPriG.Text = "Při zkoušce";
+                zkPriG.Width = 180;
+                zkPriG.Height = 80 + i * 32;
+                zkPriG.Top = 24;
+                zkPriG.Left = 518;
+                zkPoG.Name = "zkPoG_" + id;
+                zkPoG.Text = "Po zkoušce";
+                zkPoG.Width = 180;
+                zkPoG.Height = 80 + i * 32;
+                zkPoG.Top = 24;
+                zkPoG.Left = 714;
+                zkStopG.Name = "zkStopG_" + id;
+                zkStopG.Text = "Při zastavení zkoušky";
+                zkStopG.Width = 180;
+                zkStopG.Height = 80 + i * 32;
+                zkStopG.Top = 24;
+                zkStopG.Left = 910;
             }
         }
 
