@@ -43,6 +43,25 @@ namespace GarlaRen.Tests
         }
 
         [Fact]
+        public void DeskaSNecislenymTimeoutemSeZalogujeAOstatniVzniknou()
+        {
+            string konfigurace = File.ReadAllText(Zarizeni.Konfigurace);
+            File.WriteAllText(Zarizeni.Konfigurace, konfigurace.Replace("|R1|Relé|50|", "|R1|Relé|5O|"));
+            try
+            {
+                using (var okno = new HlavniOkno())
+                {
+                    Assert.Contains("Špatně definovaná deska \"GPIOm|R1|Relé|5O|", Zarizeni.Log(okno));
+                    Assert.Equal(5, Zarizeni.Prvek<TabControl>(okno, "zalozky").TabCount);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(Zarizeni.Konfigurace, konfigurace);
+            }
+        }
+
+        [Fact]
         public void ZkouskaBezAdresareVysledkuSeZastaviAStartJdeZnovu()
         {
             string konfigurace = File.ReadAllText(Zarizeni.Konfigurace);

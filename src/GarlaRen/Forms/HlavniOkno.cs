@@ -81,10 +81,9 @@ namespace GarlaRen
         //typ|id|název|timeout|must|funkce
         private Deska vytvorDesku(string[] d)
         {
-            if (d.Length < 5)
+            if (d.Length < 5 || !int.TryParse(d[3], out int timeout))
                 return null;
             string funkce = d.Length > 5 ? d[5] : null;
-            int timeout = int.Parse(d[3]);
             bool must = d[4] == "1";
             switch (d[0])
             {
