@@ -1181,10 +1181,10 @@ namespace GarlaRen
                                             {
                                                 if (ii > i && ii < returnedSamples) //pouzije se cislo vzorku z radku aby se jednoznacne urcilo do ktereho sloupce ma zapsat vysledek.
                                                 {
-                                                    i = ii;
-                                                    readedSuccess[i] = true;
+                                                    readedSuccess[i] = false;
+                                                    readedSuccess[ii] = true;
                                                 }
-                                                if (ii == i)
+                                                if (ii >= i && ii < returnedSamples)
                                                 {
                                                     try
                                                     {
@@ -1192,7 +1192,7 @@ namespace GarlaRen
                                                     }
                                                     catch
                                                     {
-                                                        readedSuccess[i] = false;
+                                                        readedSuccess[ii] = false;
                                                     }
                                                     try
                                                     {
@@ -1200,7 +1200,7 @@ namespace GarlaRen
                                                     }
                                                     catch
                                                     {
-                                                        readedSuccess[i] = false;
+                                                        readedSuccess[ii] = false;
                                                     }
                                                     try
                                                     {
@@ -1208,13 +1208,13 @@ namespace GarlaRen
                                                     }
                                                     catch
                                                     {
-                                                        readedSuccess[i] = false;
+                                                        readedSuccess[ii] = false;
                                                     }
 
-                                                    if (readedSuccess[i])
+                                                    if (readedSuccess[ii])
                                                     {
-                                                        readedTable[i, 0] = calcU(iu, ic);
-                                                        readedTable[i, 1] = calcI(ir, ic);
+                                                        readedTable[ii, 0] = calcU(iu, ic);
+                                                        readedTable[ii, 1] = calcI(ir, ic);
                                                     }
                                                 }
                                                 else
