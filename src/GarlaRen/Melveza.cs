@@ -1007,6 +1007,7 @@ namespace GarlaRen
             catch(Exception e)
             {
                 loguj("Nelze zapsat výsledek (" + e.Message + ")");
+                try { writer.Close(); } catch { }
                 return false;
             }
             return true;

@@ -282,6 +282,7 @@ namespace GarlaRen
             } catch (Exception ex) {
                 // problém se zápisem
                 loguj("Nelze zapsat výsledek (" + ex.Message + ")");
+                try { swr.Close(); } catch { }
                 return false;
             }
             return true;
