@@ -364,7 +364,7 @@ namespace GarlaRen
             {
                 chrt.SaveImage(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png", ChartImageFormat.Png);
                 chrt.SaveImage(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".emf", ChartImageFormat.Emf);
-                if (System.IO.File.Exists(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png"))
+                if (System.IO.File.Exists(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png") && new System.IO.FileInfo(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png").Length > 100)
                 {
                     //Ještě test velikosti souboru na velikost > 100 - kvůli pokusům při nemožnosti uložení pomocí SaveFileDialog
                     System.IO.FileInfo testSiz = new System.IO.FileInfo(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png");
@@ -379,7 +379,7 @@ namespace GarlaRen
                 {
                     chrt.SaveImage(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png", ChartImageFormat.Png);
                     chrt.SaveImage(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".emf", ChartImageFormat.Emf);
-                    if (System.IO.File.Exists(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png"))
+                    if (System.IO.File.Exists(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png") && new System.IO.FileInfo(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png").Length > 100)
                     {
                         //Ještě test velikosti souboru na velikost > 100 - kvůli pokusům při nemožnosti uložení pomocí SaveFileDialog
                         System.IO.FileInfo testSiz = new System.IO.FileInfo(dirToSave + System.IO.Path.DirectorySeparatorChar + uName + ".png");
