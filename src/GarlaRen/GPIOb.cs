@@ -160,6 +160,7 @@ namespace GarlaRen {
 							}
 						}
 					} catch {
+						loguj("Špatná konfigurace \"" + item + "\"");
 					}
 				}
 			} catch {

@@ -203,6 +203,7 @@ namespace GarlaRen
                     }
                     catch
                     {
+                        loguj("Špatná konfigurace \"" + fun + "\"");
                     }
                 }
             }

@@ -89,6 +89,12 @@ namespace GarlaRen.Tests
                     }
                 }
                 Assert.Contains("Akce před zkouškou není definována", Zarizeni.Log(okno));
+
+                // opakovaný název funkce
+                new GPIOm(okno, "R3", "Relé 3", "GPIOm", 50, false, "Airbag/A/A/_;Airbag/B/B/_");
+                new GPIOb(okno, "B3", "Výstupy 3", "GPIOb", 50, false, "Airbag/A/A/_;Airbag/B/B/_");
+                Assert.Contains("[Relé 3] Špatná konfigurace \"Airbag/B/B/_\"", Zarizeni.Log(okno));
+                Assert.Contains("[Výstupy 3] Špatná konfigurace \"Airbag/B/B/_\"", Zarizeni.Log(okno));
             }
         }
 
