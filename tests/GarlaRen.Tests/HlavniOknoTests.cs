@@ -43,15 +43,16 @@ namespace GarlaRen.Tests
         }
 
         [Fact]
-        public void DeskaSNecislenymTimeoutemSeZalogujeAOstatniVzniknou()
+        public void NecisleneCisloVKonfiguraciSeZalogujeAOknoVznikne()
         {
             string konfigurace = File.ReadAllText(Zarizeni.Konfigurace);
-            File.WriteAllText(Zarizeni.Konfigurace, konfigurace.Replace("|R1|Relé|50|", "|R1|Relé|5O|"));
+            File.WriteAllText(Zarizeni.Konfigurace, konfigurace.Replace("|R1|Relé|50|", "|R1|Relé|5O|").Replace("=115200", "=115200 Bd"));
             try
             {
                 using (var okno = new HlavniOkno())
                 {
                     Assert.Contains("Špatně definovaná deska \"GPIOm|R1|Relé|5O|", Zarizeni.Log(okno));
+                    Assert.Contains("Špatně definovaná rychlost \"115200 Bd\"", Zarizeni.Log(okno));
                     Assert.Equal(5, Zarizeni.Prvek<TabControl>(okno, "zalozky").TabCount);
                 }
             }

@@ -39,8 +39,8 @@ namespace GarlaRen
                 string hodnota = radek.Substring(i + 1).Trim();
                 if (klic == "port")
                     port = hodnota;
-                else if (klic == "rychlost")
-                    rychlost = int.Parse(hodnota);
+                else if (klic == "rychlost" && !int.TryParse(hodnota, out rychlost))
+                    loguj("Špatně definovaná rychlost \"" + hodnota + "\"");
                 else if (klic == "vysledky")
                     vysledky = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, hodnota);
                 else if (klic == "deska")
